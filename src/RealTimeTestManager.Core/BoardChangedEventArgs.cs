@@ -17,7 +17,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
     /// <param name="board">The board.</param>
     public BoardChangedEventArgs(ChangeType changeType, Board board)
     {
-      if (((changeType != ChangeType.Datastreams) && (changeType != ChangeType.None)) && ((changeType != ChangeType.Variables) && (changeType != ChangeType.Sequences)))
+      if (((changeType != ChangeType.Datastreams) && (changeType != ChangeType.Unknown)) && ((changeType != ChangeType.Variables) && (changeType != ChangeType.Sequences)))
       {
         throw new ArgumentNullException("changeType");
       }

@@ -123,7 +123,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
     {
       lock (this)
       {
-        return internalList.BinarySearch(item);
+        return internalList.BinarySearch(index, count, item, comparer);
       }
     }
 
@@ -372,7 +372,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
     {
       lock (this)
       {
-        return internalList.FindIndex(startIndex, count, match);
+        return internalList.FindLastIndex(startIndex, count, match);
       }
     }
 

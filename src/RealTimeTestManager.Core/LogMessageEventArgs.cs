@@ -25,7 +25,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
     /// <param name="message">The message.</param>
     public LogMessageEventArgs(LogLevel logLevel, string module, DateTime time, string board, string sequence, string message)
     {
-      if ((logLevel != LogLevel.Debug) && (logLevel != LogLevel.Warning) && (logLevel != LogLevel.Error))
+      if ((logLevel != LogLevel.Info) && (logLevel != LogLevel.Warning) && (logLevel != LogLevel.Error))
       {
         throw new ArgumentNullException("logLevel");
       }

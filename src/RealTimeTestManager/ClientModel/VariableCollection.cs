@@ -172,7 +172,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
         /// <summary />
         public IEnumerator<Variable> GetEnumerator()
         {
-            return null;
+            return ((IEnumerable<Variable>)this.variables).GetEnumerator();
         }
 
         #endregion
