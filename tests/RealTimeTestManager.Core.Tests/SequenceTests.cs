@@ -69,7 +69,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core.Tests
 
                 foreach (string state in new[] { "Running", "Paused", "Stopped" })
                 {
-                    Assert.True(log.Exists(m => m.LogLevel == LogLevel.Info && m.Sequence == first.Name && m.Module == ServerModule + " 3.5"
+                    Eventually(() => log.Exists(m => m.LogLevel == LogLevel.Info && m.Sequence == first.Name && m.Module == ServerModule + " 3.5"
                         && m.Message == "Sequence state is changed to " + state + "."));
                 }
 
