@@ -162,7 +162,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
                                             LogLevel.Error,
                                             Resources.RTTM_SERVER_NORMAL_NAME,
                                             DateTime.Now,
-                                            board.DisplayName,
+                                            checkBoard.DisplayName,
                                             string.Empty,
                                             eBoard.Message));
                                 }
@@ -179,6 +179,8 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
                     }
                     catch (Exception)
                     {
+                        if (accessedUcomBoard == null)
+                            throw; // the accessed board's Dispose failed and is logged: pass it on
                         this.boards.Remove(checkBoard);
                     }
                 }
@@ -321,7 +323,6 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
                     }
                     // do this as the last step, so the boards variables collection can be called de-synchronized to the board's variable treeview
                     this.parent.FireBoardChangedEvent(board.VariableCollection, new BoardChangedEventArgs(ChangeType.Variables, board));
-                    ((IDisposable)accessedUcomBoard).Dispose();
                 }
                 catch (Exception eBusy)
                 {
@@ -341,6 +342,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
                 }
                 finally
                 {
+                    ((IDisposable)accessedUcomBoard).Dispose();
                     accessedUcomBoard = null;
                 }
             }
@@ -367,7 +369,6 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
                 try
                 {
                     accessedUcomBoard.Sequences.ContinueAll();
-                    ((IDisposable)accessedUcomBoard).Dispose();
                 }
                 catch (Exception eBusy)
                 {
@@ -387,6 +388,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
                 }
                 finally
                 {
+                    ((IDisposable)accessedUcomBoard).Dispose();
                     accessedUcomBoard = null;
                 }
             }
@@ -499,7 +501,6 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
                 try
                 {
                     accessedUcomBoard.Sequences.PauseAll();
-                    ((IDisposable)accessedUcomBoard).Dispose();
                 }
                 catch (Exception eBusy)
                 {
@@ -519,6 +520,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
                 }
                 finally
                 {
+                    ((IDisposable)accessedUcomBoard).Dispose();
                     accessedUcomBoard = null;
                 }
             }
@@ -546,7 +548,6 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
                 try
                 {
                     accessedUcomBoard.Sequences.Remove(index);
-                    ((IDisposable)accessedUcomBoard).Dispose();
                 }
                 catch (Exception eBusy)
                 {
@@ -566,6 +567,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
                 }
                 finally
                 {
+                    ((IDisposable)accessedUcomBoard).Dispose();
                     accessedUcomBoard = null;
                 }
             }
@@ -592,7 +594,6 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
                 try
                 {
                     accessedUcomBoard.Sequences.RunAll();
-                    ((IDisposable)accessedUcomBoard).Dispose();
                 }
                 catch (Exception eBusy)
                 {
@@ -612,6 +613,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
                 }
                 finally
                 {
+                    ((IDisposable)accessedUcomBoard).Dispose();
                     accessedUcomBoard = null;
                 }
             }
@@ -638,7 +640,6 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
                 try
                 {
                     accessedUcomBoard.Sequences.Item(sequence.Name).Run();
-                    ((IDisposable)accessedUcomBoard).Dispose();
                 }
                 catch (Exception eBusy)
                 {
@@ -658,6 +659,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
                 }
                 finally
                 {
+                    ((IDisposable)accessedUcomBoard).Dispose();
                     accessedUcomBoard = null;
                 }
             }
@@ -684,7 +686,6 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
                 try
                 {
                     accessedUcomBoard.Sequences.Item(sequence.Name).Pause();
-                    ((IDisposable)accessedUcomBoard).Dispose();
                 }
                 catch (Exception eBusy)
                 {
@@ -704,6 +705,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
                 }
                 finally
                 {
+                    ((IDisposable)accessedUcomBoard).Dispose();
                     accessedUcomBoard = null;
                 }
             }
@@ -730,7 +732,6 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
                 try
                 {
                     accessedUcomBoard.Sequences.Item(sequence.Name).Continue();
-                    ((IDisposable)accessedUcomBoard).Dispose();
                 }
                 catch (Exception eBusy)
                 {
@@ -750,6 +751,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
                 }
                 finally
                 {
+                    ((IDisposable)accessedUcomBoard).Dispose();
                     accessedUcomBoard = null;
                 }
             }
@@ -776,7 +778,6 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
                 try
                 {
                     accessedUcomBoard.Sequences.Item(sequence.Name).Stop();
-                    ((IDisposable)accessedUcomBoard).Dispose();
                 }
                 catch (Exception eBusy)
                 {
@@ -796,6 +797,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
                 }
                 finally
                 {
+                    ((IDisposable)accessedUcomBoard).Dispose();
                     accessedUcomBoard = null;
                 }
             }
@@ -822,7 +824,6 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
                 try
                 {
                     accessedUcomBoard.Sequences.StopAll();
-                    ((IDisposable)accessedUcomBoard).Dispose();
                 }
                 catch (Exception eBusy)
                 {
@@ -842,6 +843,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
                 }
                 finally
                 {
+                    ((IDisposable)accessedUcomBoard).Dispose();
                     accessedUcomBoard = null;
                 }
             }

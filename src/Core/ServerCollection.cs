@@ -258,8 +258,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
         /// <param name="args">Event data</param>
         public void FireBoardCollectionChangedEvent(object sender, EventArgs args)
         {
-            if (this.BoardCollectionChangedEvent != null)
-                this.BoardCollectionChangedEvent(sender, args);
+            this.BoardCollectionChangedEvent?.Invoke(sender, args);
         }
 
         /// <summary>
@@ -268,8 +267,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
         /// <param name="args">Event data</param>
         public void FireBoardChangedEvent(object sender, BoardChangedEventArgs args)
         {
-            if (this.BoardChangedEvent != null)
-                this.BoardChangedEvent(sender, args);
+            this.BoardChangedEvent?.Invoke(sender, args);
         }
 
         /// <summary>
@@ -358,9 +356,9 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
                 }
 
                 if (argsToSend != null)
-                    this.NewLogMessageEvent(sender, argsToSend);
+                    this.NewLogMessageEvent?.Invoke(sender, argsToSend);
                 else
-                    this.NewLogMessageEvent(sender, args);
+                    this.NewLogMessageEvent?.Invoke(sender, args);
             }
         }
 

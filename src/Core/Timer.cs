@@ -41,12 +41,19 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
             while (!this.stop)
             {
                 SleepIntermittently(this.interval);
-                this.onTimerTick();
+                if (!this.stop)
+                {
+                    this.onTimerTick();
+                }
             }
         }
 
         internal Thread Start()
         {
+            if (this.stop && (this.timerThread != null) && (this.timerThread != Thread.CurrentThread))
+            {
+                this.timerThread.Join(); // let the stopped thread end, else it would tick on beside the new one
+            }
             this.stop = false;
             this.timerThread = new Thread(this.Run);
             this.timerThread.IsBackground = true;

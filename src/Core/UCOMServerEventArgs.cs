@@ -25,7 +25,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
                 ucomEventType != UCOMEventType.Sequences_OnWrite &&
                 ucomEventType != UCOMEventType.Sequence_OnHostCall &&
                 ucomEventType != UCOMEventType.Variables_OnAdd)
-                throw new ArgumentNullException("ucomEventType");
+                throw new ArgumentOutOfRangeException("ucomEventType");
 
             this.ucomEventType = ucomEventType;
             this.ucomEventArgs = ucomEventArgs;

@@ -156,10 +156,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
     /// <param name="args">The <see cref="System.EventArgs"/> instance containing the event data.</param>
     public void FireUCOMBoardEvent(object sender, UCOMServerEventArgs args)
     {
-      if (UCOMBoardEvent != null)
-      {
-        UCOMBoardEvent(sender, args);
-      }
+      UCOMBoardEvent?.Invoke(sender, args);
     }
 
     /// <summary>

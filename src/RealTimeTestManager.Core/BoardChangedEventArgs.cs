@@ -19,7 +19,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
     {
       if (((changeType != ChangeType.Datastreams) && (changeType != ChangeType.Unknown)) && ((changeType != ChangeType.Variables) && (changeType != ChangeType.Sequences)))
       {
-        throw new ArgumentNullException("changeType");
+        throw new ArgumentOutOfRangeException("changeType");
       }
       if (board == null)
       {

@@ -24,7 +24,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
       if (board != null)
       {
         base.Add(board);
-        return base.IndexOf(board);
+        return base.LastIndexOf(board);
       }
       else
       {

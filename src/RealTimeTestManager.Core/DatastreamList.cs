@@ -24,7 +24,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
       {
         base.Add(datastream);
 
-        return base.IndexOf(datastream);
+        return base.LastIndexOf(datastream);
       }
       else
       {

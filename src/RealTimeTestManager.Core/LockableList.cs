@@ -28,14 +28,12 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
     /// <summary>
     /// The event is raised when the list changes.
     /// </summary>
+    [field: NonSerialized]
     public event EventHandler<LockableListChangedEventArgs> LockableListChangedEvent;
 
     private void FireLockableListChangedEvent(object sender, LockableListChangedEventArgs args)
     {
-      if (LockableListChangedEvent != null)
-      {
-        LockableListChangedEvent(sender, args);
-      }
+      LockableListChangedEvent?.Invoke(sender, args);
     }
 
     /// <summary>
@@ -227,7 +225,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
     {
       lock (this)
       {
-        return internalList.Equals(obj);
+        return (obj is LockableList<T> other) && internalList.Equals(other.internalList);
       }
     }
 
@@ -636,7 +634,10 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
         }
       }
 
-      FireLockableListChangedEvent(this, new LockableListChangedEventArgs(ListChangedType.ItemDeleted, index, name));
+      if (result)
+      {
+        FireLockableListChangedEvent(this, new LockableListChangedEventArgs(ListChangedType.ItemDeleted, index, name));
+      }
 
       return result;
     }

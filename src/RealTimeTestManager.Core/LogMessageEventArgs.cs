@@ -27,7 +27,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
     {
       if ((logLevel != LogLevel.Info) && (logLevel != LogLevel.Warning) && (logLevel != LogLevel.Error))
       {
-        throw new ArgumentNullException("logLevel");
+        throw new ArgumentOutOfRangeException("logLevel");
       }
       this.logLevel = logLevel;
       this.time = time;

@@ -26,7 +26,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
             if (messageEventArgs != null)
             {
                 base.Add(messageEventArgs);
-                return base.IndexOf(messageEventArgs);
+                return base.LastIndexOf(messageEventArgs);
             }
             else
             {

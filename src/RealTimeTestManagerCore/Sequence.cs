@@ -431,6 +431,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
                 this.datastreams.Update(sequence.DataStreams);
                 this.description = sequence.Description;
                 this.fullPath = sequence.FileName;
+                this.fileName = Path.GetFileName(this.fullPath);
                 this.handle = sequence.Handle;
                 this.lastExecutionError.Update(sequence.LastExecutionError);
 

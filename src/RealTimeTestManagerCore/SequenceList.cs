@@ -27,7 +27,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
             if (sequence != null)
             {
                 base.Add(sequence);
-                return base.IndexOf(sequence);
+                return base.LastIndexOf(sequence);
             }
             else
             {
@@ -163,6 +163,10 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
             if (sequenceArray != null)
             {
                 base.CopyTo(sequenceArray, index);
+            }
+            else
+            {
+                throw new ArgumentException();
             }
         }
 

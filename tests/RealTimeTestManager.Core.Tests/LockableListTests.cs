@@ -24,6 +24,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core.Tests
             list.Add(first);
             list.Insert(0, new Item { Name = "second" });
             list.Remove(first);
+            Assert.False(list.Remove(new Item { Name = "absent" }));
             list.Clear();
 
             Assert.Collection(changes,
@@ -41,7 +42,18 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core.Tests
                 Assert.Throws<ArgumentException>(() => list.Add("another type"));
                 Assert.Throws<ArgumentException>(() => list.Insert(0, "another type"));
                 Assert.Throws<ArgumentException>(() => list.IndexOf("another type"));
+                Assert.Throws<ArgumentException>(() => list.CopyTo(new object[1], 0));
             }
+        }
+
+        [Fact]
+        public void AListEqualsItselfOnly()
+        {
+            LockableList<int> list = new LockableList<int>();
+
+            Assert.True(list.Equals(list));
+            Assert.False(list.Equals(new LockableList<int>()));
+            Assert.Contains(list, new HashSet<LockableList<int>> { list });
         }
 
         [Fact]

@@ -73,14 +73,14 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core.Tests
             {
                 Assert.Equal(level, new LogMessageEventArgs(level, "module", DateTime.Now, "board", "sequence", "text").LogLevel);
             }
-            Assert.Throws<ArgumentNullException>(() => new LogMessageEventArgs((LogLevel)3, "module", DateTime.Now, "board", "sequence", "text"));
+            Assert.Throws<ArgumentOutOfRangeException>(() => new LogMessageEventArgs((LogLevel)3, "module", DateTime.Now, "board", "sequence", "text"));
 
             // A known change type passes the first check and stops at the missing board.
             foreach (ChangeType changeType in new[] { ChangeType.Unknown, ChangeType.Variables, ChangeType.Sequences, ChangeType.Datastreams })
             {
                 Assert.Equal("board", Assert.Throws<ArgumentNullException>(() => new BoardChangedEventArgs(changeType, null)).ParamName);
             }
-            Assert.Equal("changeType", Assert.Throws<ArgumentNullException>(() => new BoardChangedEventArgs((ChangeType)4, null)).ParamName);
+            Assert.Equal("changeType", Assert.Throws<ArgumentOutOfRangeException>(() => new BoardChangedEventArgs((ChangeType)4, null)).ParamName);
 
             Assert.Equal(new Version(3, 5), Information.GetVersion());
         }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Threading;
 using torneTec.RealTimeTesting.RealTimeTestManagerClient;
 using Xunit;
+using Timer = torneTec.RealTimeTesting.RealTimeTestManager.Core.Timer;
 using static torneTec.RealTimeTesting.RealTimeTestManager.Core.Tests.TestSupport;
 
 namespace torneTec.RealTimeTesting.RealTimeTestManager.Core.Tests
@@ -39,6 +40,10 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core.Tests
 
                 speed.Value = 42;
                 Eventually(() => variable.Value == 42);
+
+                Variable described = new Variable(board.VariableCollection, 1, 0, string.Empty, 0, "Model.Speed", "Model.Speed", 0);
+                described.Update(speed);
+                Assert.Equal(42, described.Value);
             }
         }
 
@@ -67,6 +72,25 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core.Tests
             Thread.Sleep(2500);
 
             Assert.Equal(refreshesAtDispose, Volatile.Read(ref refreshes));
+        }
+
+        [Fact]
+        public void AStoppedRefreshTimerTicksNoMoreAndRestartsAlone()
+        {
+            int ticks = 0;
+            Timer timer = new Timer { Interval = 1000, OnTimerTick = () => Interlocked.Increment(ref ticks) };
+
+            Thread first = timer.Start();
+            Thread.Sleep(50);
+            timer.Stop();
+            Thread.Sleep(200);
+            Assert.Equal(0, Volatile.Read(ref ticks));
+
+            first = timer.Start();
+            timer.Stop();
+            timer.Start();
+            Assert.False(first.IsAlive);
+            timer.Stop();
         }
     }
 }

@@ -202,7 +202,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
         /// </summary>
         public void Update(IRTVariable variable)
         {
-            if ((variable == null) || (this.VariableInstance.Name != variable.Name))
+            if ((variable == null) || ((this.VariableInstance?.Name ?? this.name) != variable.Name))
             {
                 throw new ArgumentNullException("variable");
             }

@@ -19,7 +19,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
             if (VariableValue != null)
             {
                 base.Add(VariableValue);
-                return base.IndexOf(VariableValue);
+                return base.LastIndexOf(VariableValue);
             }
             else
             {
