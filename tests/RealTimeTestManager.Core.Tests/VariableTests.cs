@@ -80,13 +80,13 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core.Tests
             int ticks = 0;
             Timer timer = new Timer { Interval = 1000, OnTimerTick = () => Interlocked.Increment(ref ticks) };
 
-            Thread first = timer.Start();
+            timer.Start();
             Thread.Sleep(50);
             timer.Stop();
             Thread.Sleep(200);
             Assert.Equal(0, Volatile.Read(ref ticks));
 
-            first = timer.Start();
+            Thread first = timer.Start();
             timer.Stop();
             timer.Start();
             Assert.False(first.IsAlive);
