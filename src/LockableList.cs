@@ -881,7 +881,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
     {
       lock (this)
       {
-        return (IEnumerator<T>)internalList.GetEnumerator();
+        return internalList.GetEnumerator();
       }
     }
 
@@ -899,7 +899,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
     {
       lock (this)
       {
-        return (IEnumerator)internalList.GetEnumerator();
+        return internalList.GetEnumerator();
       }
     }
 

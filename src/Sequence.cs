@@ -60,8 +60,8 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
                 this.state = SequenceState.New;
                 this.stepSize = 0;
 
-                this.datastreams = new DatastreamCollection(this, (torneTec.RealTimeTesting.RealTimeTestManagerClient.IRTDataStreams)null);
-                this.lastExecutionError = new ExecutionError(this, (torneTec.RealTimeTesting.RealTimeTestManagerClient.IRTSequenceExecutionError)null);
+                this.datastreams = new DatastreamCollection(this, null);
+                this.lastExecutionError = new ExecutionError(this, null);
             }
             else
             {

@@ -17,7 +17,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
         /// <param name="ucomEventArgs">The event argument object.</param>
         public UCOMServerEventArgs(UCOMEventType ucomEventType, object ucomEventArgs)
         {
-            if (ucomEventType != default(UCOMEventType) &&
+            if (ucomEventType != UCOMEventType.Sequences_OnCreate &&
                 ucomEventType != UCOMEventType.Sequences_OnError &&
                 ucomEventType != UCOMEventType.Sequences_OnRemove &&
                 ucomEventType != UCOMEventType.Sequences_OnResetTestEngine &&

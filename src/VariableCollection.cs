@@ -246,14 +246,12 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
         /// <summary />
         public override void OnAdd(IRTVariable ucomVariable)
         {
-            string boardName = string.Empty;
             string variableName = string.Empty;
 
             if (ucomVariable != null)
             {
                 try
                 {
-                    boardName = ucomVariable.Name;
                     variableName = ucomVariable.Name;
 
                     this.variables.Add(new Variable(this, ucomVariable));
