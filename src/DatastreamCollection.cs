@@ -102,7 +102,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
       }
     }
 
-    #region ICollection<DatastreamX> Members
+    #region ICollection<Datastream> Members
 
     /// <summary>
     /// Adds a new datastream to this collection.
@@ -182,7 +182,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
 
     #endregion
 
-    #region IEnumerable<DatastreamX> Members
+    #region IEnumerable<Datastream> Members
 
     /// <summary>
     /// Returns an enumerator that iterates through the collection.

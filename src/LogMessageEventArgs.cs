@@ -3,7 +3,7 @@ using System;
 namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
 {
   /// <summary>
-  /// Provides data for the <see cref="ILogService.LogMessageEvent"/> event.
+  /// Provides data for the <see cref="ServerCollection.NewLogMessageEvent"/> event.
   /// </summary>
   public class LogMessageEventArgs : EventArgs
   {

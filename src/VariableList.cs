@@ -15,11 +15,11 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
 
         public int Add(object value)
         {
-            Variable VariableValue = value as Variable;
-            if (VariableValue != null)
+            Variable variable = value as Variable;
+            if (variable != null)
             {
-                base.Add(VariableValue);
-                return base.LastIndexOf(VariableValue);
+                base.Add(variable);
+                return base.LastIndexOf(variable);
             }
             else
             {
@@ -29,10 +29,10 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
 
         public bool Contains(object value)
         {
-            Variable VariableValue = value as Variable;
-            if (VariableValue != null)
+            Variable variable = value as Variable;
+            if (variable != null)
             {
-                return base.Contains(VariableValue);
+                return base.Contains(variable);
             }
             else
             {
@@ -42,10 +42,10 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
 
         public int IndexOf(object value)
         {
-            Variable VariableValue = value as Variable;
-            if (VariableValue != null)
+            Variable variable = value as Variable;
+            if (variable != null)
             {
-                return base.IndexOf(VariableValue);
+                return base.IndexOf(variable);
             }
             else
             {
@@ -55,10 +55,10 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
 
         public void Insert(int index, object value)
         {
-            Variable VariableValue = value as Variable;
-            if (VariableValue != null)
+            Variable variable = value as Variable;
+            if (variable != null)
             {
-                base.Insert(index, VariableValue);
+                base.Insert(index, variable);
             }
             else
             {
@@ -73,10 +73,10 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
 
         public void Remove(object value)
         {
-            Variable VariableValue = value as Variable;
-            if (VariableValue != null)
+            Variable variable = value as Variable;
+            if (variable != null)
             {
-                base.Remove(VariableValue);
+                base.Remove(variable);
             }
             else
             {
@@ -92,10 +92,10 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
             }
             set
             {
-                Variable VariableValue = value as Variable;
-                if (VariableValue != null)
+                Variable variable = value as Variable;
+                if (variable != null)
                 {
-                    base[index] = VariableValue;
+                    base[index] = variable;
                 }
                 else
                 {
@@ -110,10 +110,10 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
 
         public void CopyTo(Array array, int index)
         {
-            Variable[] VariableArray = array as Variable[];
-            if (VariableArray != null)
+            Variable[] variableArray = array as Variable[];
+            if (variableArray != null)
             {
-                base.CopyTo(VariableArray, index);
+                base.CopyTo(variableArray, index);
             }
             else
             {
