@@ -3,7 +3,7 @@ using System;
 namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
 {
   /// <summary>
-  /// Provides data for the <see cref="BoardCollection.BoardChangedEvent"/> event.
+  /// Provides data for the <see cref="ServerCollection.BoardChangedEvent"/> event.
   /// </summary>
   public class BoardChangedEventArgs : EventArgs
   {
@@ -17,7 +17,7 @@ namespace torneTec.RealTimeTesting.RealTimeTestManager.Core
     /// <param name="board">The board.</param>
     public BoardChangedEventArgs(ChangeType changeType, Board board)
     {
-      if (((changeType != ChangeType.Datastreams) && (changeType != ChangeType.Unknown)) && ((changeType != ChangeType.Variables) && (changeType != ChangeType.Sequences)))
+      if ((changeType != ChangeType.Unknown) && (changeType != ChangeType.Variables) && (changeType != ChangeType.Sequences) && (changeType != ChangeType.Datastreams))
       {
         throw new ArgumentOutOfRangeException("changeType");
       }
